@@ -1,6 +1,6 @@
 using System.Linq;
 using Wind.Data;
-using DaldaRen.Tools;
+using LidarWare.Tools;
 
 namespace Wind.DSP
 {
