@@ -59,5 +59,45 @@ namespace WindDataVisual.Tests
             }
             File.Delete(path);
         }
+
+        [Fact]
+        public void AnalysisProjectSavesRawDataAndLoaderReadsItInTimeOrder()
+        {
+            string root = Path.GetTempPath(), name = Guid.NewGuid().ToString("N") + ".wdf";
+            var prj = new WindAnalystProject { DataRoot = root, RawDataFileName = name };
+            var events = new System.Collections.Generic.List<string>();
+            prj.DownloadingDataBegin += (s, e) => events.Add("begin");
+            prj.DownloadingDataEnd += (s, e) => events.Add("end");
+            prj.RawDataLoaded += (s, e) => prj.WindDatas.Add(e.Data);
+
+            prj.BeginSaveRawData();
+            prj.SaveRawData(Profile(T0.AddMinutes(1), 3));
+            prj.SaveRawData(Profile(T0, 2));
+            prj.SaveBasicInfo(T0, T0.AddMinutes(1), 2);
+            prj.EndSaveRawData();
+
+            Assert.Equal(new[] { "begin", "end" }, events);
+            Assert.Equal(T0.AddMinutes(1), prj.DataBeginTime);
+            Assert.Equal(T0, prj.DataEndTime);
+            var builder = new SqlCeConnectionStringBuilder { DataSource = Path.Combine(root, name) };
+            using (var conn = new SqlCeConnection(builder.ConnectionString))
+            using (var file = new WindCacheDataFile(conn))
+            {
+                Assert.Equal(2, file.Wind_Data.Count());
+                Assert.Equal(2, file.Basic_Info.Single().Data_count);
+            }
+
+            var loader = new Loader(prj);
+            bool ended = false;
+            loader.LoadWindDataEnd += (s, e) => ended = true;
+            loader.BeginLoadWindData();
+            var first = loader.GetNextWindData();
+            Assert.Equal(T0, first.AcquiredTime);
+            Assert.Equal(2f, first.Datas[1].WindSpeed);
+            Assert.Equal(T0.AddMinutes(1), loader.GetNextWindData().AcquiredTime);
+            Assert.Null(loader.GetNextWindData());
+            Assert.True(ended);
+            File.Delete(Path.Combine(root, name));
+        }
     }
 }
