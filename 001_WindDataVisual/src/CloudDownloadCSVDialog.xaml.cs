@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using WindCache.DataFile;
 using Wind.Data;
+using WindDataLoader;
 
 using System.Windows;
 using System.Windows.Controls;
@@ -132,7 +133,7 @@ namespace WindDataVisual
                         if (ret == WNDMX.LoginResult.Success)
                         {
                             AddInfo(string.Format("请求设备 < {0} > ... ", devName));
-                            WNDMX.WCService.WDLidarInfo info = this._mxProxy.Client.AccessLidar(devName, 1);
+                            WNDDAU.Data.WDLidarInfo info = this._mxProxy.Client.AccessLidar(devName, 1);
                             if (info == null)
                             {
                                 AddInfo("失败，设备不存在！");
@@ -323,11 +324,11 @@ namespace WindDataVisual
                         {
                             switch (ret)
                             {
-                                case WNDMX.LoginResult.LoginTimeout:
+                                case WNDMX.LoginResult.NetworkTimeOut:
                                     AddInfo("失败，网络超时。 ");
                                     break;
-                                case WNDMX.LoginResult.ConnectionFailure:
-                                case WNDMX.LoginResult.LoginFailure:
+                                case WNDMX.LoginResult.InvalidUserName:
+                                case WNDMX.LoginResult.NeedLogin:
                                     AddInfo("登录失败，请检查用户名和密码。 ");
                                     break;
                             }
@@ -472,7 +473,7 @@ namespace WindDataVisual
             if (client.CheckIDInfo())
                 dlg.InitReason = WNDMX.LoginResult.Success;
             else
-                dlg.InitReason = WNDMX.LoginResult.LoginFailure;
+                dlg.InitReason = WNDMX.LoginResult.NeedLogin;
 
             if (dlg.ShowDialog() == true)
             {

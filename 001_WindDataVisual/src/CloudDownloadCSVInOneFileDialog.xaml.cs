@@ -4,6 +4,7 @@ using System.Windows;
 using WindCache.DataFile;
 using System.IO;
 using Wind.Data;
+using WindDataLoader;
 using System.Text;
 using System.Windows.Controls;
 using System.Data.Linq;
@@ -135,15 +136,15 @@ namespace WindDataVisual
                     int realTimeCount = 0;
 
                     WNDMX.LoginResult result = _mxProxy.Connect();
-                    if (result == WNDMX.LoginResult.OK)
+                    if (result == WNDMX.LoginResult.Success)
                     {
                         AddInfo("请求设备 < {0} > ... ", devName);
 
-                        WNDMX.WCService.WDLidarInfo lidarInfo = _mxProxy.Client.AccessLidar(devName, 1);
+                        WNDDAU.Data.WDLidarInfo lidarInfo = _mxProxy.Client.AccessLidar(devName, 1);
 
                         if (lidarInfo != null)
                         {
-                            if (avgType == AverageType.RealTime)
+                            if (avgType == AverageType.Realtime)
                             {
                                 AddInfo(">>> 下载原始数据 ... 0");
 
@@ -376,11 +377,11 @@ namespace WindDataVisual
                         // Any other non-OK result ends the run with just the closing log line.
                         switch (result)
                         {
-                            case WNDMX.LoginResult.OperationTimedOut:
+                            case WNDMX.LoginResult.NetworkTimeOut:
                                 AddInfo("失败，网络超时。 ");
                                 break;
-                            case WNDMX.LoginResult.AccessDenied:
-                            case WNDMX.LoginResult.ConnectionFailed:
+                            case WNDMX.LoginResult.InvalidUserName:
+                            case WNDMX.LoginResult.NeedLogin:
                                 AddInfo("登录失败，请检查用户名和密码。 ");
                                 break;
                         }
@@ -414,19 +415,19 @@ namespace WindDataVisual
         AverageType GetAvgType()
         {
             if (_rd5Min.IsChecked == true)
-                return AverageType.FiveMinute;
+                return AverageType.Minute5;
             else if (_rd10Min.IsChecked == true)
-                return AverageType.TenMinute;
+                return AverageType.Minute10;
             else if (_rd15Min.IsChecked == true)
-                return AverageType.FifteenMinute;
+                return AverageType.Minute15;
             else if (_rd30Min.IsChecked == true)
-                return AverageType.ThirtyMinute;
+                return AverageType.Minute30;
             else if (_rd1Hr.IsChecked == true)
-                return AverageType.SixtyMinute;
+                return AverageType.Minute60;
             else if (_rdRealtime.IsChecked == true)
-                return AverageType.RealTime;
+                return AverageType.Realtime;
 
-            return AverageType.FiveMinute;
+            return AverageType.Minute5;
         }
 
         void SetControlRunning()
@@ -528,9 +529,9 @@ namespace WindDataVisual
             // The setup dialog opens showing either an OK state or a connection failure, depending
             // on whether stored credentials check out.
             if (mxProxy.CheckIDInfo() == true)
-                dlg.InitReason = WNDMX.LoginResult.OK;
+                dlg.InitReason = WNDMX.LoginResult.Success;
             else
-                dlg.InitReason = WNDMX.LoginResult.ConnectionFailed;
+                dlg.InitReason = WNDMX.LoginResult.NeedLogin;
 
 
             if (dlg.ShowDialog() == true)

@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using WindUI.Common;
 using Newtonsoft.Json;
 using WNDMX;
 using WindCache.DataFile;
@@ -47,9 +46,9 @@ namespace WindDataVisual
             dlg.MXClient = mxc;
 
             if (mxc.CheckIDInfo())
-                dlg.InitReason = LoginResult.LoginSucceeded;
+                dlg.InitReason = LoginResult.Success;
             else
-                dlg.InitReason = LoginResult.IDInfoNotFound;
+                dlg.InitReason = LoginResult.NeedLogin;
 
             bool? result = dlg.ShowDialog();
             if (result == true)
@@ -130,10 +129,10 @@ namespace WindDataVisual
                    AddInfo("连接云端 ... ");
                    int count = 0;
                    LoginResult retval = _mxProxy.Connect();
-                   if (retval == LoginResult.LoginSucceeded)
+                   if (retval == LoginResult.Success)
                    {
                        AddInfo("请求设备 < {0} > ... ", devName);
-                       WNDMX.WCService.WDLidarInfo info = _mxProxy.Client.AccessLidar(devName, 1);
+                       WNDDAU.Data.WDLidarInfo info = _mxProxy.Client.AccessLidar(devName, 1);
                        if (info != null)
                        {
                            //setp2: download wind raw data
@@ -174,11 +173,11 @@ namespace WindDataVisual
                    {
                        switch (retval)
                        {
-                           case LoginResult.Timeout:
+                           case LoginResult.NetworkTimeOut:
                                AddInfo("失败，网络超时。 ");
                                break;
-                           case LoginResult.LoginFailed:
-                           case LoginResult.IDInfoNotFound:
+                           case LoginResult.InvalidUserName:
+                           case LoginResult.NeedLogin:
                                AddInfo("登录失败，请检查用户名和密码。 ");
                                break;
                            default:

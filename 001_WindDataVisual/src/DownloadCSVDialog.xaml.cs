@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using WND3000.Client;
 using WNDDAU.Data;
 using Wind.Data;
+using WindDataLoader;
 using System.Threading;
 using System.Data.SqlServerCe;
 using WindCache.DataFile;
@@ -291,19 +292,19 @@ namespace WindDataVisual
 		private AverageType GetAvgType()
 		{
 			if (_rd5Min.IsChecked == true)
-				return AverageType.Min5;
+				return AverageType.Minute5;
 			if (_rd10Min.IsChecked == true)
-				return AverageType.Min10;
+				return AverageType.Minute10;
 			if (_rd15Min.IsChecked == true)
-				return AverageType.Min15;
+				return AverageType.Minute15;
 			if (_rd30Min.IsChecked == true)
-				return AverageType.Min30;
+				return AverageType.Minute30;
 			if (_rd1Hr.IsChecked == true)
-				return AverageType.Hour1;
+				return AverageType.Minute60;
 			if (_rdRealtime.IsChecked == true)
 				return AverageType.Realtime;
 			// Falls back to 5 minutes if no option is checked.
-			return AverageType.Min5;
+			return AverageType.Minute5;
 		}
 		private void SetControlRunning()
 		{

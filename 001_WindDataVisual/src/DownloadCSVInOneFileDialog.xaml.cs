@@ -8,6 +8,7 @@ using WND3000.Client;
 using WNDDAU.Data;
 using System.IO;
 using Wind.Data;
+using WindDataLoader;
 using WindCache.DataFile;
 using System.Data.Common;
 using System.Data.SqlServerCe;
@@ -120,7 +121,7 @@ namespace WindDataVisual
                             }
                             else
                             {
-                                if (avgType == AverageType.RawData)
+                                if (avgType == AverageType.Realtime)
                                 {
                                     this.AddInfo("[{0:t}] ------ 开始加载数据 ------", DateTime.Now);
 
@@ -355,18 +356,18 @@ namespace WindDataVisual
         private AverageType GetAvgType()
         {
             if (_rd5Min.IsChecked == true)
-                return AverageType.FiveMinute;
+                return AverageType.Minute5;
             if (_rd10Min.IsChecked == true)
-                return AverageType.TenMinute;
+                return AverageType.Minute10;
             if (_rd15Min.IsChecked == true)
-                return AverageType.Quarter;
+                return AverageType.Minute15;
             if (_rd30Min.IsChecked == true)
-                return AverageType.HalfHour;
+                return AverageType.Minute30;
             if (_rd1Hr.IsChecked == true)
-                return AverageType.OneHour;
+                return AverageType.Minute60;
             if (_rdRealtime.IsChecked == true)
-                return AverageType.RawData;
-            return AverageType.FiveMinute;
+                return AverageType.Realtime;
+            return AverageType.Minute5;
         }
 
         /// <summary>
