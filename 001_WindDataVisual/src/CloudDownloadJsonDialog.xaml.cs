@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using WindUI.Common;
 using Newtonsoft.Json;
 using WNDMX;
 using WindCache.DataFile;

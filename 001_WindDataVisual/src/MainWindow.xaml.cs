@@ -1,9 +1,15 @@
+using System.Data.SqlServerCe;
+using System.Linq;
 using System.Windows;
+using Microsoft.Win32;
+using Wind.Data;
+using WindCache.DataFile;
+using WindDataLoader;
 
 namespace WindDataVisual
 {
     /// <summary>
-    /// 主窗口：菜单打开各导出/下载对话框和关于
+    /// 主窗口：数据视图，菜单打开数据文件、各导出/下载对话框和关于
     /// </summary>
     public partial class MainWindow : Window
     {
@@ -16,6 +22,44 @@ namespace WindDataVisual
         {
             dlg.Owner = this;
             dlg.ShowDialog();
+        }
+
+        /// <summary>
+        /// 打开.wdf数据文件：各条风廓线按时间顺序经DataLoadingNotifier载入新的分析工程，再交给数据视图显示
+        /// </summary>
+        private void _mnuOpenFile_Click(object sender, RoutedEventArgs e)
+        {
+            var dlg = new OpenFileDialog { Filter = "风廓线数据文件|*.wdf" };
+            if (true != dlg.ShowDialog(this))
+                return;
+
+            var project = new WindAnalystProject();
+            var notifier = new DataLoadingNotifier();
+            notifier.DownloadingDataBegin += (s, a) => _windView.OnLoading();
+            notifier.RawDataLoaded += (s, a) => project.WindDatas.Add(a.Data);
+            notifier.DownloadingDataEnd += (s, a) => _windView.OnEndLoading();
+
+            using (var connection = new SqlCeConnection(new SqlCeConnectionStringBuilder { DataSource = dlg.FileName }.ConnectionString))
+            using (var context = new WindCacheDataFile(connection))
+            {
+                notifier.BeginLoadingRawData();
+                // 位置为0, 0表示没有定位（云端下载的文件不含位置）
+                foreach (var row in context.Wind_Data.OrderBy(r => r.Acq_time))
+                    notifier.AddRawData(new WindDataBin
+                    {
+                        AcquiredTime = row.Acq_time,
+                        NumberOfDoors = row.Door_length,
+                        Data = row.Data,
+                        Heading = row.Heading,
+                        Pitch = row.Pitch,
+                        Location = row.Latitude == 0 && row.Longitude == 0 ? null
+                            : new GeoLocation { Latitude = row.Latitude, Longitude = row.Longitude, Altitude = row.Altitude }
+                    });
+                notifier.EndLoadingRawData();
+            }
+
+            _windView.Project = project;
+            _windView.ForceReloadData();
         }
 
         private void _mnuDownloadCSV_Click(object sender, RoutedEventArgs e)

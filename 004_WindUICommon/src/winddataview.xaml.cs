@@ -19,8 +19,6 @@ using Wind.DSP;
 using LidarWare.Controls.WPF;
 using WindCache.DataFile;
 using System.ComponentModel;
-using Flux.Data.LidarData;
-using Flux.Data;
 using System.Threading;
 
 namespace WindUI.Common
@@ -185,6 +183,45 @@ namespace WindUI.Common
             LidarWare.Tools.MapSource.Mars,
             LidarWare.Tools.MapSource.ArcGISOnline 
         };
+
+        #region 构造
+
+        public WindDataView()
+        {
+            InitializeComponent();
+
+            _windRawDatas = new List<WindData>();
+            _windSimpleDatas = new List<WindRawData>();
+            _windFreqCharts = new List<LidarWare.Controls.WPF.PolygonChart>();
+            _windSpeedCharts = new List<LidarWare.Controls.WPF.PolygonChart>();
+            _lbxRanges.ItemsSource = _ranges = new ObservableCollection<HeightRangeDisplayModel>();
+            _windMarkerChart.ItemsSource = _windProfileDataSource = new ObservableCollection<WindRawData>();
+            _verticalWindHis.ItemsSource = _dsVerticalAirFlow = new ObservableCollection<PointWindData>();
+
+            // 两个绘图区共用的高度限定，范围取自 RangeLimitation
+            _plotRangeRestriction = new FixedVerticalRangeRestriction();
+            OnRangeLimitationChanged();
+
+            _windProfileLine = new LineGraphEx { Description = new PenDescription() };
+            _windProfilePlotter.Children.Add(_windProfileLine);
+            _windPlotter.VerticalAxis.LabelProvider.CustomFormatter = _windProfilePlotter.VerticalAxis.LabelProvider.CustomFormatter = GetTickLableString;
+            _windSpeedCursor.SetBinding(DateTimeVerticalCursorLable.ValueProperty, new System.Windows.Data.Binding("SelectedDateTime") { Source = this });
+
+            // 玫瑰图的16个方向，从北起顺时针
+            _roseDirs = new[] { "北", "北东北", "东北", "东东北", "东", "东东南", "东南", "南东南", "南", "南西南", "西南", "西西南", "西", "西西北", "西北", "北西北" }
+                .Select(d => new LidarWare.Controls.WPF.RadarPlotterPart { Title = d }).ToArray();
+            _windRosePlotter.Parts = _windSpeedPlotter.Parts = _roseDirs;
+
+            _windVisualBuilder = new DataVisualBuilder(_windPlotter, _windSpeedHeatmap, _windSymbolChart, _windSpeedCursor);
+            _windVisualBuilder.PlotVerticalCursorChanged += OnPlotVerticalCursorChangedDelegate;
+            _windVisualBuilder.VerticalWindSpeedCursorChanged += OnVerticalWindSpeedVerticalCursorChangedDelegate;
+            _windVisualBuilder.WindBarbVerticalCursorChanged += OnWindBarbVerticalCursorChangedDelegate;
+            _windVisualBuilder.PlotVerticalSelectionChanged += OnPlotVerticalCursorChangedDelegate2;
+            _windVisualBuilder.HeatmapSelected += OnPlotHeatmapSelected;
+            _windVisualBuilder.HeatmapRemoving += OnPlotHeatmapRemoving;
+        }
+
+        #endregion
 
         private void _mapStyle_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -385,17 +422,17 @@ namespace WindUI.Common
         /// </summary>
         private int GetAvgType()
         {
-            if (Project.AverageType == AverageType.AvgTime5s)
+            if (Project.AverageType == AverageType.Minute5)
                 return 5;
-            if (Project.AverageType == AverageType.AvgTime10s)
+            if (Project.AverageType == AverageType.Minute10)
                 return 10;
-            if (Project.AverageType == AverageType.AvgTime15s)
+            if (Project.AverageType == AverageType.Minute15)
                 return 15;
-            if (Project.AverageType == AverageType.AvgTime30s)
+            if (Project.AverageType == AverageType.Minute30)
                 return 30;
-            if (Project.AverageType == AverageType.AvgTime60s)
+            if (Project.AverageType == AverageType.Minute60)
                 return 60;
-            if (Project.AverageType == AverageType.AvgTime100s)
+            if (Project.AverageType == AverageType.Realtime)
                 return 0;
             return 5;
         }
