@@ -461,7 +461,7 @@ namespace WindUI.Common
                     WindSpeed = d.WindSpeed,
                     WindDirection = d.WindDirection,
                     WindSNR = d.WindSNR,
-                    VerticalAirFlow = d.WindSpeed
+                    VerticalAirFlow = d.VerticalAirFlow
                 };
                 _windProfileDataSource.Add(dataPoint);
             });
