@@ -248,7 +248,7 @@ namespace WindDataVisual
                                             // including dt. Moving dtLast forward at the end of
                                             // each pass puts every cached row into at most one
                                             // window.
-                                            DateTime dtLast = fisrtTime;
+                                            DateTime dtLast = fisrtTime.AddSeconds(-1);
 
                                             /// 重新统计批次
                                             batch = 0;

@@ -289,14 +289,14 @@ namespace WindDataVisual
                                         timeGennerator.StartTime = acquireTimeFirst;
 
                                         //start
-                                        DateTime dtLast = acquireTimeFirst;
+                                        DateTime dtLast = acquireTimeFirst.AddSeconds(-1);
 
                                         //finish count
                                         realTimeCount = 0;
 
                                         WindDataAvgGennerator windDataAvgGennerator = new WindDataAvgGennerator();
                                         // avgType is formatted by its enum name, so the file ends
-                                        // in, for example, "_FiveMinute.csv". The raw-data file
+                                        // in, for example, "_Minute5.csv". The raw-data file
                                         // instead ends in "_RawData.csv".
                                         string csvFilePath = string.Format("{0}\\{1}_{2}_{3}_{4}.{5}", folderName, devName, dtFrom.ToString("yyyyMMddHHmm"), dtTo.ToString("yyyyMMddHHmm"), avgType, "csv");
 

@@ -209,7 +209,7 @@ namespace WindDataVisual
 												AvgTimeGennerator gennerator = new AvgTimeGennerator();
 												gennerator.AvgType = avgType;
 												gennerator.StartTime = dtFirst;
-												DateTime dtLast = dtFirst;
+												DateTime dtLast = dtFirst.AddSeconds(-1);
 												count = 0;
 												WindDataAvgGennerator agh = new WindDataAvgGennerator();
 												// Each step covers the half-open interval (previous

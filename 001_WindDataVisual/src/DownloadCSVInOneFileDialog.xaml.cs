@@ -254,7 +254,7 @@ namespace WindDataVisual
                                             // slot boundaries follow the data the device actually
                                             // returned.
                                             generator.StartTime = lastData;
-                                            DateTime lastDateTime = lastData;
+                                            DateTime lastDateTime = lastData.AddSeconds(-1);
 
                                             count = 0;
                                             WindDataAvgGennerator avgGennerator = new WindDataAvgGennerator();
