@@ -33,7 +33,8 @@ namespace WindDataVisual
             if (true != dlg.ShowDialog(this))
                 return;
 
-            var project = new WindAnalystProject();
+            // .wdf中是原始数据（Average_type为-1），按实时处理
+            var project = new WindAnalystProject { AverageType = AverageType.Realtime };
             var notifier = new DataLoadingNotifier();
             notifier.DownloadingDataBegin += (s, a) => _windView.OnLoading();
             notifier.RawDataLoaded += (s, a) => project.WindDatas.Add(a.Data);

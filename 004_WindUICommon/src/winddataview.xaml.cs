@@ -219,6 +219,10 @@ namespace WindUI.Common
             _windVisualBuilder.PlotVerticalSelectionChanged += OnPlotVerticalCursorChangedDelegate2;
             _windVisualBuilder.HeatmapSelected += OnPlotHeatmapSelected;
             _windVisualBuilder.HeatmapRemoving += OnPlotHeatmapRemoving;
+
+            // 起始数据类型（风速）的色标与图形，同 dts_SelectedDataTypeChanged
+            _windPalette.Palette.Range = new Microsoft.Research.DynamicDataDisplay.Charts.Range<double>(0, 10);
+            MakeGrahp(_windVisualBuilder, _selectedDataType);
         }
 
         #endregion
