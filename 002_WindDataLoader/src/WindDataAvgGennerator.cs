@@ -35,8 +35,7 @@ namespace WindDataLoader
         /// </summary>
         public void ClearToCaculating()
         {
-            // Arrays are kept and zeroed, so their length stays fixed by the first Add after
-            // construction.
+            // Arrays are kept and zeroed; Add lengthens them when a batch has more heights.
             _count = 0;
             if (_avgTimes != null)
                 _avgTimes.ZeroMe();
@@ -87,18 +86,18 @@ namespace WindDataLoader
         /// <param name="datas">用于计算的原始数据</param>
         public void Add(WindRawData[] datas)
         {
-            // Arrays are sized by the first batch; later batches must have no more elements, or
-            // indexing goes past the end.
-            if (_height == null)
+            // Arrays are sized by the longest batch so far; lengthening keeps the sums, the new
+            // heights start at zero.
+            if (_height == null || _height.Length < datas.Length)
             {
-                _height = new float[datas.Length];
-                _avgTimes = new int[datas.Length];
-                _fxData = new double[datas.Length];
-                _fyData = new double[datas.Length];
-                _windDirection = new float[datas.Length];
-                _windSpeed = new float[datas.Length];
-                _verticalWind = new float[datas.Length];
-                _windSNR = new float[datas.Length];
+                Array.Resize(ref _height, datas.Length);
+                Array.Resize(ref _avgTimes, datas.Length);
+                Array.Resize(ref _fxData, datas.Length);
+                Array.Resize(ref _fyData, datas.Length);
+                Array.Resize(ref _windDirection, datas.Length);
+                Array.Resize(ref _windSpeed, datas.Length);
+                Array.Resize(ref _verticalWind, datas.Length);
+                Array.Resize(ref _windSNR, datas.Length);
             }
 
             for (int i = 0; i < datas.Length; i++)
@@ -140,7 +139,7 @@ namespace WindDataLoader
                 retVal = new PointWindData[cnt];
 
                 double r, i;
-                float windDir, windSpeed;
+                float windDir, windSpeed, verticalWind, windSNR;
                 for (int j = 0; j < cnt; j++)
                 {
                     if (_avgTimes[j] != 0)
@@ -160,11 +159,11 @@ namespace WindDataLoader
 
                         windSpeed = (float)Math.Sqrt(Math.Pow(r, 2) + Math.Pow(i, 2));
 
-                        // Divides in place, so calling Generate twice without clearing divides the
-                        // sums again and gives wrong values.
-                        _verticalWind[j] /= _avgTimes[j];
+                        // The sums are left as they are, so calling Generate again gives the same
+                        // values.
+                        verticalWind = _verticalWind[j] / _avgTimes[j];
 
-                        _windSNR[j] /= _avgTimes[j];
+                        windSNR = _windSNR[j] / _avgTimes[j];
                     }
                     else
                     {
@@ -172,8 +171,8 @@ namespace WindDataLoader
                         // keeping one output per height.
                         windDir = float.NaN;
                         windSpeed = float.NaN;
-                        _verticalWind[j] = float.NaN;
-                        _windSNR[j] = float.NaN;
+                        verticalWind = float.NaN;
+                        windSNR = float.NaN;
                     }
 
                     retVal[j] = new PointWindData()
@@ -182,8 +181,8 @@ namespace WindDataLoader
                         WindDirection = windDir,
                         WindSpeed = windSpeed,
                         AcquiredAt = dt,
-                        VerticalWindSpeed = _verticalWind[j],
-                        WindSNR = _windSNR[j],
+                        VerticalWindSpeed = verticalWind,
+                        WindSNR = windSNR,
                     };
                 }
             }

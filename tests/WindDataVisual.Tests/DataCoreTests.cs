@@ -32,6 +32,8 @@ namespace WindDataVisual.Tests
             Assert.Equal(t, ret[0].AcquiredAt);
             Assert.Equal(90f, ret[1].Height);
             Assert.True(float.IsNaN(ret[1].WindSpeed) && float.IsNaN(ret[1].WindDirection) && float.IsNaN(ret[1].WindSNR));
+            ret = avg.Generate(t);
+            Assert.Equal(new[] { 2f, 15f }, new[] { ret[0].VerticalWindSpeed, ret[0].WindSNR });
 
             avg.ClearToCaculating();
             Assert.Null(avg.Generate(t));
