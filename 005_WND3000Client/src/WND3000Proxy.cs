@@ -28,7 +28,7 @@ namespace WND3000.Client
                     _proxy.Close();
                     _proxy = null;
                 }
-                catch { }
+                catch { _proxy.Abort(); }
             }
 
             WNDDAU.Data.WDLidarInfo info = null;
@@ -134,7 +134,9 @@ namespace WND3000.Client
         {
             if (_proxy != null)
             {
-                _proxy.Close();
+                // 通道出错时Close会抛出异常，此时放弃通道
+                try { _proxy.Close(); }
+                catch { _proxy.Abort(); }
                 _proxy = null;
             }
         }
