@@ -28,7 +28,8 @@ namespace WindDataVisual
 				try
 				{
 					AutoUpdateInterface.InterfaceAutoUpdateMng mng = null;
-					string path = System.Environment.CurrentDirectory + @"\AutoUpdate.exe";
+					// The updater is looked for beside the program, not in the working directory.
+					string path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AutoUpdate.exe");
 					if(System.IO.File.Exists(path))
 						mng = System.Reflection.Assembly.LoadFrom(path).CreateInstance("AutoUpdate.AUpdateMng") as AutoUpdateInterface.InterfaceAutoUpdateMng;
 					else
