@@ -191,6 +191,8 @@ namespace WindDataVisual
                    AddInfo("[{0:t}] !!! 发生了异常", DateTime.Now);
                    AddInfo(ex.Message);
                }
+               // The run's cloud session ends whatever the outcome.
+               _mxProxy.Logout();
 
                if (_stopSig)
                    AddInfo("[{0:t}] 结束 ===== !!! 用户终止了加载过程。", DateTime.Now);
@@ -248,7 +250,7 @@ namespace WindDataVisual
             try
             {
                 string json = JsonConvert.SerializeObject(item, Formatting.None);
-                using (FileStream fs = new FileStream(fullName, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                using (FileStream fs = new FileStream(fullName, FileMode.Create, FileAccess.ReadWrite))
                 {
                     using (StreamWriter sw = new StreamWriter(fs))
                     {
@@ -257,7 +259,12 @@ namespace WindDataVisual
                 }
             }
             catch (Exception ex)
-            { AddInfo(string.Format("Save Wind Lidar Data as JSON File which file name is {0} ... throw exception \r\n{1} \r\n{2}", fileName, ex.Message, ex.StackTrace)); }
+            {
+                AddInfo(string.Format("Save Wind Lidar Data as JSON File which file name is {0} ... throw exception \r\n{1} \r\n{2}", fileName, ex.Message, ex.StackTrace));
+                // The run ends here: the record is not counted and the next progress line does not
+                // overwrite this one.
+                throw;
+            }
         }
 
         private void SetControlRunning()
