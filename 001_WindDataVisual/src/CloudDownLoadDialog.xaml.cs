@@ -212,6 +212,8 @@ namespace WindDataVisual
                         this.AddInfo("[{0:t}] !!! 发生了异常", DateTime.Now);
                         this.AddInfo(ex.Message);
                     }
+                    // The run's cloud session ends whatever the outcome.
+                    _mxProxy.Logout();
 
                     if (_stopSig) this.AddInfo("[{0:t}] 结束 ===== !!! 用户终止了加载过程。", DateTime.Now);
                     else this.AddInfo("[{0:t}] 结束 ==========", DateTime.Now);

@@ -339,6 +339,8 @@ namespace WindDataVisual
                         AddInfo("[{0:t}] !!! 发生了异常", DateTime.Now);
                         AddInfo(ex.Message);
                     }
+                    // The run's cloud session ends whatever the outcome.
+                    _mxProxy.Logout();
                     // This is reached after success, failure or an exception, so the button and
                     // pickers are always re-enabled.
                     if (_stopSig)

@@ -392,6 +392,8 @@ namespace WindDataVisual
                     AddInfo("[{0:t}] !!! 发生了异常", DateTime.Now);
                     AddInfo(ex.Message);
                 }
+                // The run's cloud session ends whatever the outcome.
+                _mxProxy.Logout();
 
                 // The closing line reports a user stop whether the stop came during download or
                 // during averaging.

@@ -107,9 +107,8 @@ namespace WindDataVisual
 								if (info == null)
 								{
 									AddInfo("[{0:t}] ------ 连接设备未成功，请检查网络！ ------", DateTime.Now);
-									return;
 								}
-								if (avgType == AverageType.Realtime)
+								else if (avgType == AverageType.Realtime)
 								{
 									AddInfo("[{0:t}] ------ 开始加载数据 ------", DateTime.Now);
 									AddInfo(">>> 下载 ... 0");
@@ -272,6 +271,8 @@ namespace WindDataVisual
 								AddInfo("[{0:t}] !!! 发生了异常", DateTime.Now);
 								AddInfo(ex.Message);
 							}
+							// The run's device session ends whatever the outcome.
+							_client.Disconnect();
 							// Runs after success, a failed connection, or an exception, so the
 							// controls are always re-enabled.
 							if (_stopSig)

@@ -335,6 +335,8 @@ namespace WindDataVisual
                             this.AddInfo("[{0:t}] !!! 发生了异常", DateTime.Now);
                             this.AddInfo(ex.Message);
                         }
+                        // The run's device session ends whatever the outcome.
+                        this._client.Disconnect();
                         
                         if (this._stopSig)
                             this.AddInfo("[{0:t}] 结束 ===== !!! 用户终止了加载过程。", DateTime.Now);
