@@ -422,7 +422,8 @@ namespace WindUI.Common
         }
 
         /// <summary>
-        /// Maps the project's averaging type to its length in seconds, e.g. AvgTime30s gives 30.
+        /// Maps the project's averaging type to its length in minutes, e.g. Minute30 gives 30.
+        /// Realtime has no period and gives 0.
         /// </summary>
         private int GetAvgType()
         {
@@ -642,9 +643,6 @@ namespace WindUI.Common
         /// </summary>
         private void LoadWindData()
         {
-            _windRawDatas.Clear();
-            _windSimpleDatas.Clear();
-
             // Set before the work is posted, so a second load requested in the meantime (type
             // change, reload thread) is skipped. It is cleared only at the end of the posted work.
             isLoading = true;
@@ -653,6 +651,9 @@ namespace WindUI.Common
             // the plotters, so the view does not respond until every record is read.
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
+                // The lists are read on the UI thread, so they are cleared there too.
+                _windRawDatas.Clear();
+                _windSimpleDatas.Clear();
                 _windVisualBuilder.ClearData();
                 _windVisualBuilder.SuspendUpdate();
                 DateTime dt = DateTime.MinValue;
