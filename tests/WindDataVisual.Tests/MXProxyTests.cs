@@ -8,7 +8,7 @@ using Xunit;
 namespace WindDataVisual.Tests
 {
     /// <summary>
-    /// Job 8: the cloud client MXProxy against the cloud stand-in (stubs/MXServer) hosted in-process.
+    /// The cloud client MXProxy against the cloud stand-in (stubs/MXServer) hosted in-process.
     /// </summary>
     public class MXProxyTests : IDisposable
     {
