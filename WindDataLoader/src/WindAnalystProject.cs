@@ -269,9 +269,9 @@ namespace WindDataLoader
             // at that point.
             if(raw.Location != null)
             {
-                data.Latitude = (float)raw.Location.Latitude;
-                data.Longitude = (float)raw.Location.Longitude;
-                data.Altitude = (float)raw.Location.Altitude;
+                data.Latitude = raw.Location.Latitude;
+                data.Longitude = raw.Location.Longitude;
+                data.Altitude = raw.Location.Altitude;
             }
             else
             {

@@ -138,7 +138,7 @@ namespace WindDataLoader
                 int cnt = _height.Length;
                 retVal = new PointWindData[cnt];
 
-                double r, i;
+                double fx, fy;
                 float windDir, windSpeed, verticalWind, windSNR;
                 for (int j = 0; j < cnt; j++)
                 {
@@ -146,18 +146,18 @@ namespace WindDataLoader
                     {
                         // Mean components; their length is the vector mean speed, lower than the
                         // scalar mean when directions differ.
-                        r = _fxData[j] / _avgTimes[j];
-                        i = _fyData[j] / _avgTimes[j];
+                        fx = _fxData[j] / _avgTimes[j];
+                        fy = _fyData[j] / _avgTimes[j];
 
                         //这里计算风向的结果居然会出现负值，因此需要进行判断、修改
-                        windDir = (float)(Math.Atan2(r, i) * 180 / Math.PI);
+                        windDir = (float)(Math.Atan2(fx, fy) * 180 / Math.PI);
 
                         if (windDir < 0)
                         {
                             windDir += 360;
                         }
 
-                        windSpeed = (float)Math.Sqrt(Math.Pow(r, 2) + Math.Pow(i, 2));
+                        windSpeed = (float)Math.Sqrt(Math.Pow(fx, 2) + Math.Pow(fy, 2));
 
                         // The sums are left as they are, so calling Generate again gives the same
                         // values.
