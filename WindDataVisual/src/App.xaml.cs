@@ -21,7 +21,7 @@ namespace WindDataVisual
 			if (WindDataVisual.Properties.Settings.Default.EnabledAutoUpdate)
 			{
 				// Unhandled exceptions are only logged here, and only when auto-update is enabled.
-				AppDomain.CurrentDomain.UnhandledException += (d, by) =>
+				AppDomain.CurrentDomain.UnhandledException += (s, args) =>
 					{
 						AutoUpdateInterface.cGlobe_Log.Error(AutoUpdateInterface.cGlobe_Log.GetMethodInfo() + "异常退出");
 					};

@@ -300,7 +300,7 @@ namespace WindDataVisual
             this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     this._txtStep.Text = stepInfo;
-                    this._progressBar.Value = (double)progress;
+                    this._progressBar.Value = progress;
                 })
             );
         }

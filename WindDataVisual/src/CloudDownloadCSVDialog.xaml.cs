@@ -198,8 +198,8 @@ namespace WindDataVisual
                                     // earlier export.
                                     if (System.IO.File.Exists(dbPath))
                                         System.IO.File.Delete(dbPath);
-                                    using (SqlCeConnection m_Cn = new SqlCeConnection(cs.ConnectionString))
-                                    using (WindCacheDataFile wdf = new WindCacheDataFile(m_Cn))
+                                    using (SqlCeConnection conn = new SqlCeConnection(cs.ConnectionString))
+                                    using (WindCacheDataFile wdf = new WindCacheDataFile(conn))
                                     {
                                         wdf.CreateDatabase();
                                         DateTime fisrtTime = new DateTime();
@@ -441,11 +441,10 @@ namespace WindDataVisual
         /// </summary>
         private void UpdateProgress(string stepInfo, int progress)
         {
-            double dProgress = progress;
             this.Dispatcher.BeginInvoke(new Action(delegate()
             {
                 _txtStep.Text = stepInfo;
-                _progressBar.Value = dProgress;
+                _progressBar.Value = progress;
             }));
         }
         /// <summary>
@@ -454,11 +453,10 @@ namespace WindDataVisual
         /// </summary>
         private void UpdateProgress(string stepInfo, double progress)
         {
-            double dProgress = progress * 100;
             this.Dispatcher.BeginInvoke(new Action(delegate()
             {
                 _txtStep.Text = stepInfo;
-                _progressBar.Value = dProgress;
+                _progressBar.Value = progress * 100;
             }));
 
         }

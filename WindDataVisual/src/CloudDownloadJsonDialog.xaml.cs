@@ -51,8 +51,7 @@ namespace WindDataVisual
             else
                 dlg.InitReason = LoginResult.NeedLogin;
 
-            bool? result = dlg.ShowDialog();
-            if (result == true)
+            if (dlg.ShowDialog() == true)
             {
                 this.txtUserName.Text = string.Format("你好, {0}", mxc.UserName);
             }

@@ -210,7 +210,7 @@ namespace WindDataVisual
 												gennerator.StartTime = dtFirst;
 												DateTime dtLast = dtFirst.AddSeconds(-1);
 												count = 0;
-												WindDataAvgGennerator agh = new WindDataAvgGennerator();
+												WindDataAvgGennerator avgGennerator = new WindDataAvgGennerator();
 												// Each step covers the half-open interval (previous
 												// bound, dt]; the first step takes everything up to
 												// the first bound after the first scan.
@@ -218,7 +218,7 @@ namespace WindDataVisual
 												{
 													if (_stopSig)
 														break;
-													agh.ClearToCaculating();
+													avgGennerator.ClearToCaculating();
 													var wds = from w in file.Wind_Data
 															  where w.Acq_time > dtLast && w.Acq_time <= dt
 															  orderby w.Acq_time
@@ -229,13 +229,13 @@ namespace WindDataVisual
 															  };
 
 													foreach (var wd in wds)
-														agh.Add(wd);
+														avgGennerator.Add(wd);
 
 
 													// Intervals for which the generator returns null
 													// produce no file, but the lower bound still moves
 													// on.
-													var ret = agh.Generate(dt);
+													var ret = avgGennerator.Generate(dt);
 													if (ret != null)
 													{
 														string fileName = string.Format(@"{0}\{1}_{2}.{3}", folderName,

@@ -198,7 +198,7 @@ namespace WindDataVisual
                                     {
                                         dw.CreateDatabase();
 
-                                        DateTime lastData = new DateTime();
+                                        DateTime firstDataTime = new DateTime();
 
                                         while (!this._stopSig)
                                         {
@@ -227,11 +227,11 @@ namespace WindDataVisual
                                             ScheduleProgress(string.Format("下载数据... {0:P1}", pg), pg);
                                             this.ReplaceInfo(">>> 下载原始数据 ... {0}", count);
 
-                                            // Only the first record sets lastData; it is the
+                                            // Only the first record sets firstDataTime; it is the
                                             // starting point for the averaging slots below.
                                             if (count == 1)
                                             {
-                                                lastData = data.AcquiredTime;
+                                                firstDataTime = data.AcquiredTime;
                                             }
                                         }
 
@@ -253,8 +253,8 @@ namespace WindDataVisual
                                             // of the first downloaded record, not from dtFrom, so
                                             // slot boundaries follow the data the device actually
                                             // returned.
-                                            generator.StartTime = lastData;
-                                            DateTime lastDateTime = lastData.AddSeconds(-1);
+                                            generator.StartTime = firstDataTime;
+                                            DateTime lastDateTime = firstDataTime.AddSeconds(-1);
 
                                             count = 0;
                                             WindDataAvgGennerator avgGennerator = new WindDataAvgGennerator();
