@@ -216,7 +216,7 @@ namespace WindUI.Common
             _windVisualBuilder.PlotVerticalCursorChanged += OnPlotVerticalCursorChangedDelegate;
             _windVisualBuilder.VerticalWindSpeedCursorChanged += OnVerticalWindSpeedVerticalCursorChangedDelegate;
             _windVisualBuilder.WindBarbVerticalCursorChanged += OnWindBarbVerticalCursorChangedDelegate;
-            _windVisualBuilder.PlotVerticalSelectionChanged += OnPlotVerticalCursorChangedDelegate2;
+            _windVisualBuilder.PlotVerticalSelectionChanged += OnPlotVerticalSelectionChangedDelegate;
             _windVisualBuilder.HeatmapSelected += OnPlotHeatmapSelected;
             _windVisualBuilder.HeatmapRemoving += OnPlotHeatmapRemoving;
 
@@ -399,11 +399,11 @@ namespace WindUI.Common
                 agg.StartTime = this._windSpeedCursor.DateTimeValue;
                 // Formatting to whole seconds and parsing back drops any fraction, so 12:00:05.400
                 // becomes 12:00:05 before the exact match below.
-                DateTime dt4 = Convert.ToDateTime(agg.Current.ToString("yyyy-MM-dd HH:mm:ss"));
+                DateTime windowEnd = Convert.ToDateTime(agg.Current.ToString("yyyy-MM-dd HH:mm:ss"));
                 // A profile is found only by an exact AcquiredTime match. SingleOrDefault throws
                 // if two profiles share that second. If none matches, the collection stays cleared
                 // and the chart shows nothing.
-                WindData winddate = this._windRawDatas.Where(i => i.AcquiredTime == dt4).SingleOrDefault();
+                WindData winddate = this._windRawDatas.Where(i => i.AcquiredTime == windowEnd).SingleOrDefault();
                 if (winddate != null)
                 {
                     PointWindData[] winddatasets = winddate.Datas.Select(wd => new PointWindData
@@ -425,7 +425,7 @@ namespace WindUI.Common
         /// Maps the project's averaging type to its length in minutes, e.g. Minute30 gives 30.
         /// Realtime has no period and gives 0.
         /// </summary>
-        private int GetAvgType()
+        private int GetAvgMinutes()
         {
             if (Project.AverageType == AverageType.Minute5)
                 return 5;
@@ -476,7 +476,7 @@ namespace WindUI.Common
 
         #region Plot垂直方向选择发生变化的时候的两个图形的变化处理
 
-        private void OnPlotVerticalCursorChangedDelegate2(List<Point> datas)
+        private void OnPlotVerticalSelectionChangedDelegate(List<Point> datas)
         {
             _windMarkerChart.Visibility = System.Windows.Visibility.Hidden;
             _windProfileLine.Visibility = System.Windows.Visibility.Visible;
@@ -608,15 +608,14 @@ namespace WindUI.Common
                 {
                     // Same pattern: the stroke is an opaque clone and the fill is the original
                     // brush at 0.1 opacity.
-                    var c = Microsoft.Research.DynamicDataDisplay.ColorHelper.RandomBrush;
-                    var s = c.Clone() as SolidColorBrush;
-                    c.Opacity = 0.1;
-                    var f = c;
+                    var fill = Microsoft.Research.DynamicDataDisplay.ColorHelper.RandomBrush;
+                    var stroke = fill.Clone();
+                    fill.Opacity = 0.1;
                     settings.RangeDisplayItems[i] = new HeightRangeDisplayModel()
                     {
                         Range = new HeightRange(100 * i, 100 * (i + 1)),
-                        FillBrush = f,
-                        StrokeBrush = s
+                        FillBrush = fill,
+                        StrokeBrush = stroke
                     };
                 }
                 Serializer.ToXMLFile<WindDataViewSettings>(settings, settingPath);
@@ -682,7 +681,7 @@ namespace WindUI.Common
                     WindSimpleData[] wsdata = new WindSimpleData[data.Datas.Length];
                     for (int i = 0; i < data.Datas.Length; ++i)
                     {
-                        WindSimpleData w = new WindSimpleData
+                        wsdata[i] = new WindSimpleData
                         {
                             Range = data.Datas[i].Range,
                             WindDirection = data.Datas[i].WindDirection,
@@ -690,10 +689,9 @@ namespace WindUI.Common
                             WindSNR = data.Datas[i].WindSNR,
                             VerticalAirFlow = data.Datas[i].VerticalAirFlow
                         };
-                        wsdata[i] = w;
                     }
 
-                    var ted = new WindProfileData { AcquiredAt = data.AcquiredTime, ProfileData = wsdata };
+                    var profile = new WindProfileData { AcquiredAt = data.AcquiredTime, ProfileData = wsdata };
 
                     // Only the selected data type is added, so changing the type needs a full
                     // reload. Spectrum gets the whole profile object, the others one float per
@@ -702,28 +700,25 @@ namespace WindUI.Common
                     {
                         case DataVisualBuilder.PowerSpectrum:
                         {
-                            _windVisualBuilder.AddData(new int[] { DataVisualBuilder.PowerSpectrum }, new object[] { ted });
+                            _windVisualBuilder.AddData(new int[] { DataVisualBuilder.PowerSpectrum }, new object[] { profile });
                         }
                         break;
                         case DataVisualBuilder.FlagDirection:
                         {
-                            float[] winddataT;
-                            winddataT = this.ConvertDataFromWind(DataVisualBuilder.FlagDirection, data.Datas);
-                            _windVisualBuilder.AddData(_selectedDataType, winddataT, 90f, 0f, bin, data.AcquiredTime, GraphProjection.UsePolarMode);
+                            float[] directions = this.ConvertDataFromWind(DataVisualBuilder.FlagDirection, data.Datas);
+                            _windVisualBuilder.AddData(_selectedDataType, directions, 90f, 0f, bin, data.AcquiredTime, GraphProjection.UsePolarMode);
                         }
                         break;
                         case DataVisualBuilder.FlagSpeed:
                         {
-                            float[] winddataA;
-                            winddataA = this.ConvertDataFromWind(DataVisualBuilder.FlagSpeed, data.Datas);
-                            _windVisualBuilder.AddData(_selectedDataType, winddataA, 90f, 0f, bin, data.AcquiredTime, GraphProjection.UsePolarMode);
+                            float[] speeds = this.ConvertDataFromWind(DataVisualBuilder.FlagSpeed, data.Datas);
+                            _windVisualBuilder.AddData(_selectedDataType, speeds, 90f, 0f, bin, data.AcquiredTime, GraphProjection.UsePolarMode);
                         }
                         break;
                         case DataVisualBuilder.FlagVertical:
                         {
-                            float[] winddataP;
-                            winddataP = this.ConvertDataFromWind(DataVisualBuilder.FlagVertical, data.Datas);
-                            _windVisualBuilder.AddData(_selectedDataType, winddataP, 90f, 0f, bin, data.AcquiredTime, GraphProjection.UseMercartor);
+                            float[] verticals = this.ConvertDataFromWind(DataVisualBuilder.FlagVertical, data.Datas);
+                            _windVisualBuilder.AddData(_selectedDataType, verticals, 90f, 0f, bin, data.AcquiredTime, GraphProjection.UseMercartor);
                         }
                         break;
                         default:
@@ -789,31 +784,30 @@ namespace WindUI.Common
         /// <returns></returns>
         private float[] ConvertDataFromWind(int type, WindRawData[] datas)
         {
-            float[] ary = null;
-            ary = new float[datas.Length];
+            float[] values = new float[datas.Length];
             switch (type)
             {
                 case DataVisualBuilder.FlagSpeed:
                     for (int i = 0; i < datas.Length; ++i)
                     {
-                        ary[i] = datas[i].WindSpeed;
+                        values[i] = datas[i].WindSpeed;
                     }
                     break;
                 case DataVisualBuilder.FlagDirection:
                     for (int i = 0; i < datas.Length; ++i)
                     {
-                        ary[i] = datas[i].WindDirection;
+                        values[i] = datas[i].WindDirection;
                     }
                     break;
                 case DataVisualBuilder.FlagVertical:
                     for (int i = 0; i < datas.Length; ++i)
                     {
-                        ary[i] = datas[i].VerticalAirFlow;
+                        values[i] = datas[i].VerticalAirFlow;
                     }
                     break;
             }
 
-            return ary;
+            return values;
         }
 
         /// <summary>
@@ -879,17 +873,16 @@ namespace WindUI.Common
                 return;
             }
 
-            var sc = Microsoft.Research.DynamicDataDisplay.ColorHelper.RandomBrush;
+            var fill = Microsoft.Research.DynamicDataDisplay.ColorHelper.RandomBrush;
             // The stroke is cloned before the opacity change, so it stays opaque while the fill
             // becomes the same colour at 0.15.
-            var c = sc.Clone() as SolidColorBrush;
-            sc.Opacity = 0.15;
-            var c2 = sc;
+            var stroke = fill.Clone();
+            fill.Opacity = 0.15;
             var rModel = new HeightRangeDisplayModel()
             {
                 Range = new HeightRange(min, max),
-                StrokeBrush = c,
-                FillBrush = c2
+                StrokeBrush = stroke,
+                FillBrush = fill
             };
             // Appended last so its charts, added next, get the same index as the range.
             _ranges.Add(rModel);
@@ -949,18 +942,18 @@ namespace WindUI.Common
 
             // One bin per rose direction; WindDSP fills both arrays, which must have
             // _roseDirs.Length entries.
-            double[] frequencys = new double[_roseDirs.Length];
-            double[] speeds = new double[_roseDirs.Length];
+            double[] directions = new double[_roseDirs.Length];
+            double[] frequencies = new double[_roseDirs.Length];
 
             // Bands are half-open, [Min, Max). With 0–100 and 100–200 a gate at exactly 100 counts
             // only in the second band. A band with no gates passes an empty array.
             var dataArray = _windSimpleDatas.Where(w => w.Range >= rModel.Range.Min && w.Range < rModel.Range.Max).ToArray();
 
-            WindDSP.ComputeWindFrequencyRose(dataArray, _roseDirs.Length, frequencys, speeds);
+            WindDSP.ComputeWindFrequencyRose(dataArray, _roseDirs.Length, directions, frequencies);
 
-            RadarPlotterData[] rds = new RadarPlotterData[frequencys.Length];
-            for (int i = 0; i < frequencys.Length; ++i)
-                rds[i] = new RadarPlotterData(frequencys[i], speeds[i]);
+            RadarPlotterData[] rds = new RadarPlotterData[directions.Length];
+            for (int i = 0; i < directions.Length; ++i)
+                rds[i] = new RadarPlotterData(directions[i], frequencies[i]);
 
             datas.AddRange(rds);
             return datas;
@@ -970,14 +963,14 @@ namespace WindUI.Common
         {
             List<RadarPlotterData> datas = new List<RadarPlotterData>();
 
-            double[] frequencys = new double[_roseDirs.Length];
+            double[] directions = new double[_roseDirs.Length];
             double[] speeds = new double[_roseDirs.Length];
             var dataArray = _windSimpleDatas.Where(w => w.Range >= rModel.Range.Min && w.Range < rModel.Range.Max).ToArray();
-            WindDSP.ComputeWindSpeedRose(dataArray, _roseDirs.Length, frequencys, speeds);
+            WindDSP.ComputeWindSpeedRose(dataArray, _roseDirs.Length, directions, speeds);
 
-            RadarPlotterData[] rds = new RadarPlotterData[frequencys.Length];
-            for (int i = 0; i < frequencys.Length; ++i)
-                rds[i] = new RadarPlotterData(frequencys[i], speeds[i]);
+            RadarPlotterData[] rds = new RadarPlotterData[directions.Length];
+            for (int i = 0; i < directions.Length; ++i)
+                rds[i] = new RadarPlotterData(directions[i], speeds[i]);
 
             datas.AddRange(rds);
             return datas;
