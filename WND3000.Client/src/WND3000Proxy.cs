@@ -31,18 +31,15 @@ namespace WND3000.Client
                 catch { _proxy.Abort(); }
             }
 
-            WNDDAU.Data.WDLidarInfo info = null;
             string strUrl = string.Format("net.tcp://{0}:{1}/WDLidarService", address, port);
             NetTcpBinding binding = new NetTcpBinding();
             binding.Security.Mode = SecurityMode.None;
             binding.ReaderQuotas = new System.Xml.XmlDictionaryReaderQuotas();
             binding.ReaderQuotas.MaxArrayLength = int.MaxValue;
             binding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
-            binding.MaxReceivedMessageSize = 2147483647;
+            binding.MaxReceivedMessageSize = int.MaxValue;
             _proxy = new WDLidarServiceClient(binding, new System.ServiceModel.EndpointAddress(strUrl));
-            info = _proxy.Connect();
-
-            return info;
+            return _proxy.Connect();
         }
 
         /// <summary>

@@ -109,7 +109,7 @@ namespace WNDMX
             binding.ReaderQuotas = new System.Xml.XmlDictionaryReaderQuotas();
             binding.ReaderQuotas.MaxArrayLength = int.MaxValue;
             binding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
-            binding.MaxReceivedMessageSize = 2147483647;
+            binding.MaxReceivedMessageSize = int.MaxValue;
             // 短超时：服务连接不上或应答太迟时尽快报告网络超时
             binding.OpenTimeout = TimeSpan.FromSeconds(5);
             binding.SendTimeout = TimeSpan.FromSeconds(10);

@@ -111,7 +111,7 @@ namespace MXServer
             binding.ReaderQuotas = new System.Xml.XmlDictionaryReaderQuotas();
             binding.ReaderQuotas.MaxArrayLength = int.MaxValue;
             binding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
-            binding.MaxReceivedMessageSize = 2147483647;
+            binding.MaxReceivedMessageSize = int.MaxValue;
             var host = new MXServiceHost(users, devices);
             host.AddServiceEndpoint(typeof(IWCService), binding, url);
             host.Open();
