@@ -2,6 +2,7 @@ using System;
 using System.Data.SqlServerCe;
 using System.IO;
 using System.Linq;
+using System.Transactions;
 using ProfileCsv;
 using Wind.Data;
 using WindCache.DataFile;
@@ -14,6 +15,13 @@ namespace WindDataVisual.Tests
     public class CacheFileTests
     {
         static readonly DateTime T0 = new DateTime(2026, 12, 1, 12, 0, 0);
+
+        public CacheFileTests()
+        {
+            // Mono's net.tcp binding opens a TransactionScope that it never disposes, so a thread that
+            // ran a WCF test keeps an ambient transaction, which LINQ to SQL would enlist the file in.
+            Transaction.Current = null;
+        }
 
         static WindDataBin Profile(DateTime time, float speed)
         {

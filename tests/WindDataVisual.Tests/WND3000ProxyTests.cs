@@ -9,6 +9,10 @@ using WND3000Server;
 using WNDDAU.Data;
 using Xunit;
 
+// Mono's WCF reads its configuration and runs its listeners without guarding against a second
+// host starting at the same time, so the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace WindDataVisual.Tests
 {
     public class WND3000ProxyTests
